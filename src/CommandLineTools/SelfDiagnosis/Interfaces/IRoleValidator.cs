@@ -1,0 +1,7 @@
+namespace Torritix.SupportAssist.Client.SelfDiagnosis.Interfaces
+{
+    public interface IRoleValidator
+    {
+        bool CheckAdminPrivilegesForCurrentUser();
+    }
+}
