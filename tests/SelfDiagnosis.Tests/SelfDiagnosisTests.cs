@@ -37,17 +37,42 @@ namespace Torritix.SupportAssist.Client.SelfDiagnosis.Tests
             string logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelfDiagnosis.log");
             File.Delete(logPath);
             Thread service = Serve(results, 1);
-            var program = Process.Start(new ProcessStartInfo("mono", "SelfDiagnosis.exe")
+            string output = RunProgram(AppDomain.CurrentDomain.BaseDirectory, "mono", "SelfDiagnosis.exe");
+            Assert.True(service.Join(TimeSpan.FromSeconds(10)));
+            Assert.Equal("Disk check\nNetwork check\n", output);
+            Assert.Contains("Received self diagnosis response as : " + results, File.ReadAllText(logPath));
+        }
+
+        [Fact]
+        public void ProgramRunsNoDiagnosisForUserWithoutAdministratorRights()
+        {
+            // A copy that the user nobody can run and log in
+            string directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SelfDiagnosis-nobody")).FullName;
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
             {
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                File.Copy(file, Path.Combine(directory, Path.GetFileName(file)), true);
+            }
+            File.Delete(Path.Combine(directory, "SelfDiagnosis.log"));
+            RunProgram(directory, "chmod", "-R a+rwX .");
+            string output = Environment.UserName == "root"
+                ? RunProgram(directory, "setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono SelfDiagnosis.exe")
+                : RunProgram(directory, "mono", "SelfDiagnosis.exe");
+            Assert.Equal(string.Empty, output);
+            Assert.Contains("You need Administrator privilege to run SelfDiagnosis.exe", File.ReadAllText(Path.Combine(directory, "SelfDiagnosis.log")));
+        }
+
+        private static string RunProgram(string directory, string fileName, string arguments)
+        {
+            var program = Process.Start(new ProcessStartInfo(fileName, arguments)
+            {
+                WorkingDirectory = directory,
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });
             string output = program.StandardOutput.ReadToEnd();
             program.WaitForExit();
-            Assert.True(service.Join(TimeSpan.FromSeconds(10)));
-            Assert.Equal("Disk check\nNetwork check\n", output);
-            Assert.Contains("Received self diagnosis response as : " + results, File.ReadAllText(logPath));
+            Assert.Equal(0, program.ExitCode);
+            return output;
         }
 
         [Fact]

@@ -54,8 +54,10 @@ namespace Torritix.SupportAssist.Client.SelfDiagnosis
                 {
                     Logger.Info("You need Administrator privilege to run SelfDiagnosis.exe");
                 }
-
-                StartSelfDiagnosis();
+                else
+                {
+                    StartSelfDiagnosis();
+                }
             }
             catch (Exception ex)
             {
