@@ -52,13 +52,14 @@ namespace Torritix.SupportAssist.Client.SelfDiagnosis.Tests
             {
                 File.Copy(file, Path.Combine(directory, Path.GetFileName(file)), true);
             }
-            File.Delete(Path.Combine(directory, "SelfDiagnosis.log"));
+            string logPath = Path.Combine(directory, "SelfDiagnosis.log");
+            File.Delete(logPath);
             RunProgram(directory, "chmod", "-R a+rwX .");
             string output = Environment.UserName == "root"
                 ? RunProgram(directory, "setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono SelfDiagnosis.exe")
                 : RunProgram(directory, "mono", "SelfDiagnosis.exe");
             Assert.Equal(string.Empty, output);
-            Assert.Contains("You need Administrator privilege to run SelfDiagnosis.exe", File.ReadAllText(Path.Combine(directory, "SelfDiagnosis.log")));
+            Assert.Contains("You need Administrator privilege to run SelfDiagnosis.exe", File.ReadAllText(logPath));
         }
 
         private static string RunProgram(string directory, string fileName, string arguments)
