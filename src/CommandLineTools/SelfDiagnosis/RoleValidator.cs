@@ -14,11 +14,9 @@ namespace Torritix.SupportAssist.Client.SelfDiagnosis
         [STAThread]
         public bool CheckAdminPrivilegesForCurrentUser()
         {
-            bool isAdmin = false;
             var wi = _identity as WindowsIdentity;            
             WindowsPrincipal wp = new WindowsPrincipal(wi);
-            isAdmin = wp.IsInRole(WindowsBuiltInRole.Administrator);
-            return isAdmin;
+            return wp.IsInRole(WindowsBuiltInRole.Administrator);
         }
     }
 }
