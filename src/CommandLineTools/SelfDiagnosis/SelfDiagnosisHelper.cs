@@ -105,7 +105,6 @@ namespace Torritix.SupportAssist.Client.SelfDiagnosis
                 {
                     Console.WriteLine("Error occurred while running Self diagnosis!! Retry invoked...");
                     Thread.Sleep(TimeSpan.FromSeconds(10)); //Wait for 10 seconds
-                    diagnosisResult = string.Empty;
                     Console.ForegroundColor = ConsoleColor.White; // There is a scenario where exception re-throws from getSelfDiagnosisResults
                     diagnosisResult = GetSelfDiagnosisResults();
                 }
